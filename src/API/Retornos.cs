@@ -1,0 +1,6 @@
+public class Retornos
+{
+    public bool Estatus { get; set; }
+
+    public string Mensaje { get; set; }
+}
