@@ -27,11 +27,12 @@ namespace peldeVio.Api.ConsultaIdentidad.Models.Personas
 
             if (IdFiscal.Trim().Length == 11)
             {
-                string url = "https://ruc.com.pe/api/beta/ruc";
+                string url = Environment.GetEnvironmentVariable("RUC_API_URL") ?? "https://ruc.com.pe/api/beta/ruc";
                 var client = new RestClient(url);
 
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("content-type", "application/json");
+                request.AddJsonBody(new { ruc = IdFiscal.Trim() });
 
                 IRestResponse response = client.Execute(request);
                 string myResponse = response.Content.ToString();
