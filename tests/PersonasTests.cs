@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using System.Web.Http;
 using Xunit;
 
@@ -30,10 +31,10 @@ namespace peldeVio.Api.ConsultaIdentidad.Tests
         }
 
         [Fact]
-        public void InsertConCuerpoQueNoEsJsonRespondeEstatusFalseConCors()
+        public async Task InsertConCuerpoQueNoEsJsonRespondeEstatusFalseConCors()
         {
-            var respuesta = Cliente().PostAsync("Insert", new StringContent("not json")).Result;
-            var retorno = JObject.Parse(respuesta.Content.ReadAsStringAsync().Result);
+            var respuesta = await Cliente().PostAsync("Insert", new StringContent("not json"));
+            var retorno = JObject.Parse(await respuesta.Content.ReadAsStringAsync());
             Assert.False((bool)retorno["Estatus"]);
             Assert.StartsWith("Unexpected character", (string)retorno["Mensaje"]);
             Assert.Equal("*", respuesta.Headers.GetValues("Access-Control-Allow-Origin").Single());
