@@ -101,15 +101,11 @@ void Ejecutar(BinaryReader lector, BinaryWriter escritor)
             && string.Equals(valor.TrimEnd(), buscado.TrimEnd(), StringComparison.OrdinalIgnoreCase)).ToList();
         if (insercion.Success)
         {
-            var columnas = Columnas(insercion.Groups[1].Value);
-            var origen = Columnas(insercion.Groups[2].Value);
             if (hallados.Count == 0)
             {
-                var fila = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase) { ["Id"] = filas.Count + 1 };
-                for (int i = 0; i < columnas.Length; i++)
-                {
-                    fila[columnas[i]] = parametros[origen[i]];
-                }
+                var fila = Columnas(insercion.Groups[1].Value).Zip(Columnas(insercion.Groups[2].Value))
+                    .ToDictionary(par => par.First, par => (object?)parametros[par.Second], StringComparer.OrdinalIgnoreCase);
+                fila["Id"] = filas.Count + 1;
                 filas.Add(fila);
             }
             Terminar(escritor, 0xFE, 0x10, hallados.Count == 0 ? 1 : 0);
