@@ -30,6 +30,12 @@ namespace peldeVio.Api.ConsultaIdentidad.Tests
             return JObject.Parse(Cliente().GetStringAsync("GetIdFiscal?IdFiscal=" + idFiscal).Result);
         }
 
+        // 12 caracteres: no es un RUC y cabe en IdFiscal nvarchar(20)
+        private static string NuevoIdFiscal()
+        {
+            return Guid.NewGuid().ToString("N").Substring(0, 12);
+        }
+
         [Fact]
         public async Task InsertConCuerpoQueNoEsJsonRespondeEstatusFalseConCors()
         {
@@ -43,7 +49,7 @@ namespace peldeVio.Api.ConsultaIdentidad.Tests
         [Fact]
         public void InsertGuardaUnaVezPorIdFiscalYGetIdFiscalLaLee()
         {
-            string primera = Guid.NewGuid().ToString("N"), segunda = Guid.NewGuid().ToString("N");
+            string primera = NuevoIdFiscal(), segunda = NuevoIdFiscal();
             Assert.True((bool)Insertar(primera, "Ana Pérez", "es-ES")["Estatus"]);
             Assert.True((bool)Insertar(segunda, "Luis Gómez", "es-MX")["Estatus"]);
             Assert.True((bool)Insertar(primera, "Otro", "es-ES")["Estatus"]);
@@ -58,7 +64,7 @@ namespace peldeVio.Api.ConsultaIdentidad.Tests
         [Fact]
         public void InsertSinNombreRespondeElErrorDeLaBase()
         {
-            var retorno = Insertar(Guid.NewGuid().ToString("N"), null, "es-ES");
+            var retorno = Insertar(NuevoIdFiscal(), null, "es-ES");
             Assert.False((bool)retorno["Estatus"]);
             Assert.Contains("expects the parameter '@Nombre', which was not supplied.", (string)retorno["Mensaje"]);
         }
@@ -74,7 +80,7 @@ namespace peldeVio.Api.ConsultaIdentidad.Tests
         [Fact]
         public void GetIdFiscalDesconocidoRespondePersonaVacia()
         {
-            foreach (var idFiscal in new[] { Guid.NewGuid().ToString("N"), "20999999999" })
+            foreach (var idFiscal in new[] { NuevoIdFiscal(), "20999999999" })
             {
                 Assert.Equal(JObject.FromObject(new Models.Personas.Personas()).ToString(), Consultar(idFiscal).ToString());
             }
