@@ -62,11 +62,11 @@ namespace peldeVio.Api.ConsultaIdentidad.Tests
         }
 
         [Fact]
-        public void InsertSinNombreRespondeElErrorDeLaBase()
+        public void InsertSinIdFiscalRespondeElErrorDeLaBase()
         {
-            var retorno = Insertar(NuevoIdFiscal(), null, "es-ES");
+            var retorno = Insertar(null, "Ana Pérez", "es-ES");
             Assert.False((bool)retorno["Estatus"]);
-            Assert.Contains("expects the parameter '@Nombre', which was not supplied.", (string)retorno["Mensaje"]);
+            Assert.Contains("expects the parameter '@IdFiscal', which was not supplied.", (string)retorno["Mensaje"]);
         }
 
         [Fact]
@@ -75,6 +75,9 @@ namespace peldeVio.Api.ConsultaIdentidad.Tests
             var persona = Consultar("20100070970");
             Assert.Equal("ANDINA DE ALIMENTOS S.A.C.|AV. LOS PINOS 123 - MIRAFLORES - LIMA - LIMA|150122|ACTIVO|HABIDO|es-PE",
                 string.Join("|", new[] { "Nombre", "DireccionFiscal", "Ubigeo", "Estado", "Condicion", "CodigoPais" }.Select(campo => persona[campo])));
+            // una entidad sin dirección ni ubigeo
+            var incompleta = Consultar("20600000001");
+            Assert.Equal("MINERA CASTILLA S.A.||HABIDO", incompleta["Nombre"] + "|" + incompleta["Ubigeo"] + "|" + incompleta["Condicion"]);
         }
 
         [Fact]

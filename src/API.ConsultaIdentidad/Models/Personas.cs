@@ -35,6 +35,10 @@ namespace peldeVio.Api.ConsultaIdentidad.Models.Personas
                 request.AddJsonBody(new { ruc = IdFiscal.Trim() });
 
                 IRestResponse response = client.Execute(request);
+                if (!response.IsSuccessful)
+                {
+                    return objPer;
+                }
                 string myResponse = response.Content.ToString();
 
                 JObject jres = JObject.Parse(myResponse);
@@ -47,12 +51,12 @@ namespace peldeVio.Api.ConsultaIdentidad.Models.Personas
                 JToken ent = jres["entity"];
                 JToken ruc = ent["ruc"];
 
-                objPer.IdFiscal = ruc.ToString();
-                objPer.Nombre = ent["nombre_o_razon_social"].ToString();
-                objPer.DireccionFiscal = ent["direccion_completa"].ToString();
-                objPer.Ubigeo = ent["ubigeo"].ToString();
-                objPer.Estado = ent["estado_del_contribuyente"].ToString();
-                objPer.Condicion = ent["condicion_de_domicilio"].ToString();
+                objPer.IdFiscal = ruc?.ToString();
+                objPer.Nombre = ent["nombre_o_razon_social"]?.ToString();
+                objPer.DireccionFiscal = ent["direccion_completa"]?.ToString();
+                objPer.Ubigeo = ent["ubigeo"]?.ToString();
+                objPer.Estado = ent["estado_del_contribuyente"]?.ToString();
+                objPer.Condicion = ent["condicion_de_domicilio"]?.ToString();
                 objPer.CodigoPais = "es-PE";
                 return objPer;
             }
@@ -69,7 +73,7 @@ namespace peldeVio.Api.ConsultaIdentidad.Models.Personas
 
                     cmd.CommandText = "select Id, IdFiscal, Nombre, CodigoPais from INTIdentidadPersonas where IdFiscal = @IdFiscal";
 
-                    cmd.Parameters.AddWithValue("@IdFiscal", IdFiscal);
+                    cmd.Parameters.AddWithValue("@IdFiscal", IdFiscal.Trim());
 
                     var result = cmd.ExecuteReader();
                     while (result.Read())
@@ -130,8 +134,8 @@ INSERT INTO [dbo].[INTIdentidadPersonas]
 
 END";
                     cmd.Parameters.AddWithValue("@IdFiscal", item.IdFiscal);
-                    cmd.Parameters.AddWithValue("@Nombre", item.Nombre);
-                    cmd.Parameters.AddWithValue("@CodigoPais", item.CodigoPais);
+                    cmd.Parameters.AddWithValue("@Nombre", (object)item.Nombre ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("@CodigoPais", (object)item.CodigoPais ?? DBNull.Value);
 
                     cmd.ExecuteNonQuery();
                     Valores.Estatus = true;
