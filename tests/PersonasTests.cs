@@ -39,7 +39,9 @@ namespace peldeVio.Api.ConsultaIdentidad.Tests
         [Fact]
         public async Task InsertConCuerpoQueNoEsJsonRespondeEstatusFalseConCors()
         {
-            var respuesta = await Cliente().PostAsync("Insert", new StringContent("not json"));
+            var peticion = new HttpRequestMessage(HttpMethod.Post, "Insert") { Content = new StringContent("not json") };
+            peticion.Headers.Add("Origin", "http://otro.example");
+            var respuesta = await Cliente().SendAsync(peticion);
             var retorno = JObject.Parse(await respuesta.Content.ReadAsStringAsync());
             Assert.False((bool)retorno["Estatus"]);
             Assert.StartsWith("Unexpected character", (string)retorno["Mensaje"]);
