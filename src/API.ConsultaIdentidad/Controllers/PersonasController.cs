@@ -35,11 +35,10 @@ namespace peldeVio.Api.ConsultaIdentidad.Controllers
             Retornos rst;
             try
             {
-                JObject support = JObject.Parse(json.Content.ReadAsStringAsync().Result);
-                Personas support2 = new Personas();
-                support2 = JsonConvert.DeserializeObject<Personas>(support.ToString());
+                JObject cuerpo = JObject.Parse(json.Content.ReadAsStringAsync().Result);
+                Personas persona = JsonConvert.DeserializeObject<Personas>(cuerpo.ToString());
 
-                rst = Repository.InsertPersonas(support2);
+                rst = Repository.InsertPersonas(persona);
             }
             catch (Exception ex)
             {
