@@ -39,19 +39,15 @@ namespace peldeVio.Api.ConsultaIdentidad.Models.Personas
                 {
                     return objPer;
                 }
-                string myResponse = response.Content.ToString();
-
-                JObject jres = JObject.Parse(myResponse);
-                JToken suc = jres["success"];
-                if (!Convert.ToBoolean(suc))
+                JObject jres = JObject.Parse(response.Content);
+                if (!Convert.ToBoolean(jres["success"]))
                 {
                     return objPer;
                 }
 
                 JToken ent = jres["entity"];
-                JToken ruc = ent["ruc"];
 
-                objPer.IdFiscal = ruc?.ToString();
+                objPer.IdFiscal = ent["ruc"]?.ToString();
                 objPer.Nombre = ent["nombre_o_razon_social"]?.ToString();
                 objPer.DireccionFiscal = ent["direccion_completa"]?.ToString();
                 objPer.Ubigeo = ent["ubigeo"]?.ToString();
